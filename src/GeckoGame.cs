@@ -228,6 +228,7 @@ public class GeckoGame : Game, IStoresDependencyContainer
     {
         AssertNotDisposed();
         EnsureInitializedGEXT();
+        InitializeXR();
 
         BeginRun();
         BeforeLoop();
@@ -290,6 +291,24 @@ public class GeckoGame : Game, IStoresDependencyContainer
         AfterLoop();
     }
 
+    // The session needs the graphics device; a manager that cannot start one is dropped, as on a
+    // device failure.
+    private void InitializeXR()
+    {
+        if (_xrManager == null)
+            return;
+
+        if (_xrManager.Initialize())
+        {
+            XRStatus = XRManagerStatus.Running;
+            return;
+        }
+
+        XRStatus = XRManagerStatus.Failed;
+        _xrManager.Dispose();
+        _xrManager = null;
+    }
+
     private void RunUpdate()
     {
         try
@@ -336,6 +355,7 @@ public class GeckoGame : Game, IStoresDependencyContainer
 
     protected override void Draw(GameTime gameTime)
     {
+        GraphicsScheduler.Update();
         Root.Draw(_renderer);
         base.Draw(gameTime);
     }

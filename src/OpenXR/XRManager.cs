@@ -239,6 +239,40 @@ public class XRManager : IDisposable
         _game.GraphicsDevice.SetRenderTarget(null);
     }
 
+    public unsafe void EndFrame()
+    {
+        if (!_running)
+            return;
+
+        // A layer is handed on only when this frame drew into a swapchain image and released it.
+        bool drawn = _swapchainIndex != uint.MaxValue;
+        _swapchainIndex = uint.MaxValue;
+        CompositionLayerQuad layer = new()
+        {
+            Type = StructureType.TypeCompositionLayerQuad,
+            Space = _space,
+            EyeVisibility = EyeVisibility.Both,
+            SubImage = new SwapchainSubImage
+            {
+                Swapchain = _swapchain,
+                ImageRect = new Rect2Di { Extent = new Extent2Di { Width = _textures[0].Width, Height = _textures[0].Height } },
+            },
+            // One metre in front of the viewer, one metre high.
+            Pose = new Posef { Orientation = new Quaternionf { W = 1 }, Position = new Vector3f { Z = -1 } },
+            Size = new Extent2Df { Width = (float)_textures[0].Width / _textures[0].Height, Height = 1 },
+        };
+        CompositionLayerBaseHeader* layers = (CompositionLayerBaseHeader*)&layer;
+        FrameEndInfo endInfo = new()
+        {
+            Type = StructureType.TypeFrameEndInfo,
+            DisplayTime = _frameState.PredictedDisplayTime,
+            EnvironmentBlendMode = EnvironmentBlendMode.Opaque,
+            LayerCount = drawn ? 1u : 0u,
+            Layers = &layers,
+        };
+        ThrowIfFailure(_xr.EndFrame(_session, &endInfo));
+    }
+
     public void Dispose()
     {
         uint propertyID = SDL.SDL_GetGlobalProperties();

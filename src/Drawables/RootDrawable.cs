@@ -1,0 +1,18 @@
+using System.Numerics;
+using GeckoEngine.Dependencies;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace GeckoEngine.Drawables;
+
+/// <summary>The top of the drawable tree: it fills the back buffer and resolves from the game's container.</summary>
+public class RootDrawable(GeckoGame game) : CompositeDrawable
+{
+    public override IStoresDependencyContainer ParentDependencyContainer => game;
+
+    public override void Update()
+    {
+        PresentationParameters backBuffer = game.GraphicsDevice.PresentationParameters;
+        Size = new Vector2(backBuffer.BackBufferWidth, backBuffer.BackBufferHeight);
+        base.Update();
+    }
+}

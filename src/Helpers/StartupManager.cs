@@ -1,0 +1,25 @@
+using System.Diagnostics;
+using NotEnoughLogs;
+
+namespace GeckoEngine.Helpers;
+
+/// <summary>
+/// Logs each startup step with the time the step before it took, and the whole startup on Dispose.
+/// </summary>
+public class StartupManager(Logger logger) : IDisposable
+{
+    private readonly Stopwatch _total = Stopwatch.StartNew();
+    private readonly Stopwatch _step = Stopwatch.StartNew();
+
+    public void Step(string name)
+    {
+        logger.LogInfo(GeckoCategory.Startup, "{0} (previous step took {1}ms)", name, _step.ElapsedMilliseconds);
+        _step.Restart();
+    }
+
+    public void Dispose()
+    {
+        logger.LogInfo(GeckoCategory.Startup, "Startup took {0}ms", _total.ElapsedMilliseconds);
+        GC.SuppressFinalize(this);
+    }
+}

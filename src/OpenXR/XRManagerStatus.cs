@@ -1,0 +1,9 @@
+namespace GeckoEngine.OpenXR;
+
+public enum XRManagerStatus
+{
+    Off,
+    Idle,
+    Failed,
+    Running,
+}

@@ -1,0 +1,58 @@
+// Stand-in for the NotEnoughLogs logging library: a small working logger, written from the
+// engine's calls.
+using NotEnoughLogs.Behaviour;
+
+namespace NotEnoughLogs
+{
+    public enum LogLevel { Critical, Error, Warning, Info, Debug, Trace }
+
+    public class LoggerConfiguration
+    {
+        public LogLevel MaxLevel { get; set; } = LogLevel.Info;
+        public LoggingBehaviour Behaviour { get; set; } = new DirectLoggingBehaviour();
+    }
+
+    public class Logger(LoggerConfiguration configuration) : IDisposable
+    {
+        public void Log(LogLevel level, Enum category, string message)
+        {
+            // Lines more verbose than MaxLevel are dropped.
+            if (level <= configuration.MaxLevel)
+                configuration.Behaviour.Log(level, category.ToString(), message);
+        }
+
+        public void LogTrace(Enum category, string message) => Log(LogLevel.Trace, category, message);
+        public void LogDebug(Enum category, string message) => Log(LogLevel.Debug, category, message);
+        public void LogInfo(Enum category, string message) => Log(LogLevel.Info, category, message);
+        public void LogWarning(Enum category, string message) => Log(LogLevel.Warning, category, message);
+        public void LogError(Enum category, string message) => Log(LogLevel.Error, category, message);
+        public void LogCritical(Enum category, string message) => Log(LogLevel.Critical, category, message);
+
+        public void LogTrace(Enum category, string format, params object[] args) => LogTrace(category, string.Format(format, args));
+        public void LogDebug(Enum category, string format, params object[] args) => LogDebug(category, string.Format(format, args));
+        public void LogInfo(Enum category, string format, params object[] args) => LogInfo(category, string.Format(format, args));
+        public void LogWarning(Enum category, string format, params object[] args) => LogWarning(category, string.Format(format, args));
+        public void LogError(Enum category, string format, params object[] args) => LogError(category, string.Format(format, args));
+        public void LogCritical(Enum category, string format, params object[] args) => LogCritical(category, string.Format(format, args));
+
+        public void Dispose() => configuration.Behaviour.Dispose();
+    }
+}
+
+namespace NotEnoughLogs.Behaviour
+{
+    public abstract class LoggingBehaviour : IDisposable
+    {
+        public abstract void Log(LogLevel level, string category, string message);
+        public virtual void Dispose() { }
+    }
+
+    /// <summary>Writes each line to the console as soon as it is logged.</summary>
+    public class DirectLoggingBehaviour : LoggingBehaviour
+    {
+        public override void Log(LogLevel level, string category, string message) =>
+            Console.WriteLine($"[{level}] [{category}] {message}");
+
+        public override void Dispose() => Console.Out.Flush();
+    }
+}

@@ -1,0 +1,124 @@
+// Stand-in for the Silk.NET.OpenXR binding: the functions and types the engine uses, laid out as in
+// openxr/openxr.h, each function resolved once through the native context and called directly.
+using System.Runtime.InteropServices;
+using Silk.NET.Core.Contexts;
+
+namespace Silk.NET.OpenXR;
+
+public enum Result
+{
+    Success = 0,
+    EventUnavailable = 4,
+    ErrorHandleInvalid = -12,
+    ErrorSessionNotRunning = -16,
+    ErrorLayerInvalid = -23,
+    ErrorSessionNotReady = -28,
+    ErrorCallOrderInvalid = -37,
+}
+
+public enum StructureType
+{
+    TypeSessionCreateInfo = 8,
+    TypeSwapchainCreateInfo = 9,
+    TypeSessionBeginInfo = 10,
+    TypeFrameEndInfo = 12,
+    TypeEventDataBuffer = 16,
+    TypeEventDataSessionStateChanged = 18,
+    TypeFrameWaitInfo = 33,
+    TypeCompositionLayerQuad = 36,
+    TypeReferenceSpaceCreateInfo = 37,
+    TypeFrameState = 44,
+    TypeFrameBeginInfo = 46,
+    TypeSwapchainImageAcquireInfo = 55,
+    TypeSwapchainImageWaitInfo = 56,
+    TypeSwapchainImageReleaseInfo = 57,
+}
+
+public enum SessionState { Unknown, Idle, Ready, Synchronized, Visible, Focused, Stopping, LossPending, Exiting }
+public enum ReferenceSpaceType { Local = 2 }
+public enum ViewConfigurationType { PrimaryStereo = 2 }
+public enum EnvironmentBlendMode { Opaque = 1 }
+public enum EyeVisibility { Both }
+
+public readonly record struct Instance(ulong Handle);
+public readonly record struct Session(ulong Handle);
+public readonly record struct Swapchain(ulong Handle);
+public readonly record struct Space(ulong Handle);
+
+public struct Quaternionf { public float X, Y, Z, W; }
+public struct Vector3f { public float X, Y, Z; }
+public struct Posef { public Quaternionf Orientation; public Vector3f Position; }
+public struct Extent2Df { public float Width, Height; }
+public struct Offset2Di { public int X, Y; }
+public struct Extent2Di { public int Width, Height; }
+public struct Rect2Di { public Offset2Di Offset; public Extent2Di Extent; }
+public struct SwapchainSubImage { public Swapchain Swapchain; public Rect2Di ImageRect; public uint ImageArrayIndex; }
+
+public unsafe struct SessionCreateInfo { public StructureType Type; public void* Next; public ulong CreateFlags; public ulong SystemId; }
+public unsafe struct SessionBeginInfo { public StructureType Type; public void* Next; public ViewConfigurationType PrimaryViewConfigurationType; }
+public unsafe struct ReferenceSpaceCreateInfo { public StructureType Type; public void* Next; public ReferenceSpaceType ReferenceSpaceType; public Posef PoseInReferenceSpace; }
+public unsafe struct EventDataBuffer { public StructureType Type; public void* Next; public fixed byte Varying[4000]; }
+public unsafe struct EventDataSessionStateChanged { public StructureType Type; public void* Next; public Session Session; public SessionState State; public long Time; }
+public unsafe struct FrameWaitInfo { public StructureType Type; public void* Next; }
+public unsafe struct FrameState { public StructureType Type; public void* Next; public long PredictedDisplayTime; public long PredictedDisplayPeriod; public uint ShouldRender; }
+public unsafe struct FrameBeginInfo { public StructureType Type; public void* Next; }
+public unsafe struct CompositionLayerBaseHeader { public StructureType Type; public void* Next; public ulong LayerFlags; public Space Space; }
+public unsafe struct CompositionLayerQuad
+{
+    public StructureType Type; public void* Next; public ulong LayerFlags; public Space Space;
+    public EyeVisibility EyeVisibility; public SwapchainSubImage SubImage; public Posef Pose; public Extent2Df Size;
+}
+public unsafe struct FrameEndInfo
+{
+    public StructureType Type; public void* Next; public long DisplayTime;
+    public EnvironmentBlendMode EnvironmentBlendMode; public uint LayerCount; public CompositionLayerBaseHeader** Layers;
+}
+public unsafe struct SwapchainCreateInfo
+{
+    public StructureType Type; public void* Next; public ulong CreateFlags; public ulong UsageFlags; public long Format;
+    public uint SampleCount, Width, Height, FaceCount, ArraySize, MipCount;
+}
+public unsafe struct SwapchainImageAcquireInfo { public StructureType Type; public void* Next; }
+public unsafe struct SwapchainImageWaitInfo { public StructureType Type; public void* Next; public long Timeout; }
+public unsafe struct SwapchainImageReleaseInfo { public StructureType Type; public void* Next; }
+
+public unsafe class XR(INativeContext context) : IDisposable
+{
+    private readonly Dictionary<string, nint> _functions = new();
+
+    private nint Function(string name) =>
+        _functions.TryGetValue(name, out nint function) ? function : _functions[name] = context.GetProcAddress(name);
+
+    // Every call takes a handle and up to two pointers.
+    internal static Result Call(nint function, ulong handle, void* a = null, void* b = null) =>
+        ((delegate* unmanaged<ulong, void*, void*, Result>)function)(handle, a, b);
+
+    public Result PollEvent(Instance instance, ref EventDataBuffer eventData)
+    {
+        fixed (EventDataBuffer* data = &eventData)
+            return Call(Function("xrPollEvent"), instance.Handle, data);
+    }
+
+    public Result CreateReferenceSpace(Session session, ReferenceSpaceCreateInfo* createInfo, ref Space space)
+    {
+        fixed (Space* output = &space)
+            return Call(Function("xrCreateReferenceSpace"), session.Handle, createInfo, output);
+    }
+
+    public Result AcquireSwapchainImage(Swapchain swapchain, SwapchainImageAcquireInfo* acquireInfo, ref uint index)
+    {
+        fixed (uint* output = &index)
+            return Call(Function("xrAcquireSwapchainImage"), swapchain.Handle, acquireInfo, output);
+    }
+
+    public Result BeginSession(Session session, SessionBeginInfo* info) => Call(Function("xrBeginSession"), session.Handle, info);
+    public Result WaitFrame(Session session, FrameWaitInfo* info, FrameState* state) => Call(Function("xrWaitFrame"), session.Handle, info, state);
+    public Result BeginFrame(Session session, FrameBeginInfo* info) => Call(Function("xrBeginFrame"), session.Handle, info);
+    public Result EndFrame(Session session, FrameEndInfo* info) => Call(Function("xrEndFrame"), session.Handle, info);
+    public Result WaitSwapchainImage(Swapchain swapchain, SwapchainImageWaitInfo* info) => Call(Function("xrWaitSwapchainImage"), swapchain.Handle, info);
+    public Result ReleaseSwapchainImage(Swapchain swapchain, SwapchainImageReleaseInfo* info) => Call(Function("xrReleaseSwapchainImage"), swapchain.Handle, info);
+    public Result DestroySession(Session session) => Call(Function("xrDestroySession"), session.Handle);
+    public Result DestroyInstance(Instance instance) => Call(Function("xrDestroyInstance"), instance.Handle);
+
+    public void Dispose() => context.Dispose();
+}
