@@ -291,20 +291,17 @@ public class GeckoGame : Game, IStoresDependencyContainer
         AfterLoop();
     }
 
-    // The session needs the graphics device; a manager that cannot start one is dropped, as on a
+    // The session needs the graphics device; a manager that cannot start one is dropped, as after a
     // device failure.
     private void InitializeXR()
     {
         if (_xrManager == null)
             return;
 
-        if (_xrManager.Initialize())
-        {
-            XRStatus = XRManagerStatus.Running;
+        XRStatus = _xrManager.Initialize() ? XRManagerStatus.Running : XRManagerStatus.Failed;
+        if (XRStatus == XRManagerStatus.Running)
             return;
-        }
 
-        XRStatus = XRManagerStatus.Failed;
         _xrManager.Dispose();
         _xrManager = null;
     }

@@ -1,6 +1,5 @@
-// Stand-in for FNA (Microsoft.Xna.Framework), with the engine's fork's loop pieces (the GEXT
-// members): no window and no pixels. It records what would be drawn, so tests and a run can read
-// it, and the window closes by itself after FNA_STANDIN_FRAMES presented frames.
+// Stand-in for FNA (Microsoft.Xna.Framework) with the fork's loop pieces (GEXT): no window or pixels;
+// draws are recorded, and the window closes after FNA_STANDIN_FRAMES frames, printing the last one.
 using System.Diagnostics;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -14,23 +13,12 @@ public readonly record struct Color(byte R, byte G, byte B, byte A)
 
 public record struct Rectangle(int X, int Y, int Width, int Height);
 public record struct Vector2(float X, float Y);
-
 public record GameTime(TimeSpan TotalGameTime = default, TimeSpan ElapsedGameTime = default);
-
-public class GameServiceContainer : IServiceProvider
-{
-    private readonly Dictionary<Type, object> _services = new();
-    public void AddService(Type type, object provider) => _services.Add(type, provider);
-    public object GetService(Type type) => _services.GetValueOrDefault(type);
-}
-
 public interface IGraphicsDeviceManager { void CreateDevice(); }
 
 public static class FNALoggerEXT
 {
-    public static Action<string> LogInfo = Console.WriteLine;
-    public static Action<string> LogWarn = Console.WriteLine;
-    public static Action<string> LogError = Console.Error.WriteLine;
+    public static Action<string> LogInfo = Console.WriteLine, LogWarn = Console.WriteLine;
     public static Func<string, bool> ErrorFirstChanceHandle = _ => false;
 }
 
@@ -43,32 +31,26 @@ public class GameWindow
     private Rectangle? _pendingSize;
 
     public Rectangle ClientBounds { get; private set; } = new(0, 0, 800, 480);
-    public IReadOnlyList<DrawCall> LastFrame { get; private set; } = [];
     public event EventHandler<EventArgs> ClientSizeChanged;
 
-    /// <summary>Drags the window to a new size; the game hears of it when it next polls events.</summary>
+    /// <summary>Resizes the window as a user would: the game hears of it when it polls events.</summary>
     public void Resize(int width, int height) => _pendingSize = new Rectangle(0, 0, width, height);
 
     internal void PollEvents()
     {
         if (_pendingSize is not { } size) return;
-        _pendingSize = null;
-        ClientBounds = size;
+        (ClientBounds, _pendingSize) = (size, null);
         ClientSizeChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    /// <summary>Shows a frame on the next 60 Hz tick; returns true when the window has closed.</summary>
+    /// <summary>Shows a frame on the next 60 Hz tick; true when the window has closed.</summary>
     internal bool Present(IReadOnlyList<DrawCall> draws)
     {
-        LastFrame = [..draws];
         TimeSpan wait = _nextTick - _clock.Elapsed;
         if (wait > TimeSpan.Zero) Thread.Sleep(wait);
         _nextTick = _clock.Elapsed + TimeSpan.FromSeconds(1 / 60.0);
         if (++_frames != _frameLimit) return false;
-
-        Console.WriteLine($"Window closed after {_frames} frames; its last frame showed:");
-        foreach (DrawCall draw in LastFrame)
-            Console.WriteLine(draw);
+        Console.WriteLine($"Window closed after {_frames} frames; its last frame showed:\n{string.Join('\n', draws)}");
         return true;
     }
 }
@@ -80,20 +62,16 @@ public class Game : IDisposable
 
     protected GameTime gameTime = new();
     protected bool RunApplication { get; set; }
-
-    public GameServiceContainer Services { get; } = new();
+    public System.ComponentModel.Design.ServiceContainer Services { get; } = new();
     public GameWindow Window { get; } = new();
-
-    public GraphicsDevice GraphicsDevice =>
-        (Services.GetService(typeof(IGraphicsDeviceManager)) as GraphicsDeviceManager)?.GraphicsDevice;
+    public GraphicsDevice GraphicsDevice => (Services.GetService(typeof(IGraphicsDeviceManager)) as GraphicsDeviceManager)?.GraphicsDevice;
 
     // The engine's game runs its own loop from the pieces below.
     public virtual void Run() => throw new NotSupportedException();
-
-    public void Exit() => RunApplication = false;
     public void SuppressDraw() => _suppressDraw = true;
-
     protected void AssertNotDisposed() => ObjectDisposedException.ThrowIf(_disposed, this);
+    protected void AfterLoop() => OnExiting(this, EventArgs.Empty);
+    protected void PollEventsGEXT() => Window.PollEvents();
 
     protected void EnsureInitializedGEXT()
     {
@@ -109,15 +87,11 @@ public class Game : IDisposable
         _clock.Start();
     }
 
-    protected void AfterLoop() => OnExiting(this, EventArgs.Empty);
-
     protected void AdvanceElapsedTime()
     {
         TimeSpan now = _clock.Elapsed;
         gameTime = new GameTime(now, now - gameTime.TotalGameTime);
     }
-
-    protected void PollEventsGEXT() => Window.PollEvents();
 
     protected bool ConsumeSuppressedDrawGEXT()
     {
@@ -134,15 +108,14 @@ public class Game : IDisposable
     protected virtual void Update(GameTime gameTime) { }
     protected virtual void Draw(GameTime gameTime) { }
     protected virtual bool BeginDraw() => GraphicsDevice != null;
+    protected virtual void OnExiting(object sender, EventArgs args) { }
 
+    // A pass into a render target (the headset's image) is not shown in the window.
     protected virtual void EndDraw()
     {
-        // A pass into a render target (the headset's swapchain image) is not shown in the window.
         if (GraphicsDevice.RenderTarget == null && Window.Present(GraphicsDevice.Draws))
             RunApplication = false;
     }
-
-    protected virtual void OnExiting(object sender, EventArgs args) { }
 
     public void Dispose()
     {
@@ -152,11 +125,9 @@ public class Game : IDisposable
 
     protected virtual void Dispose(bool disposing)
     {
-        if (_disposed) return;
+        if (_disposed || !disposing) return;
         _disposed = true;
-        if (!disposing) return;
         UnloadContent();
-        GraphicsDevice?.Dispose();
     }
 }
 
@@ -170,6 +141,5 @@ public class GraphicsDeviceManager : IGraphicsDeviceManager
     public GraphicsDevice GraphicsDevice { get; private set; }
 
     public void CreateDevice() => GraphicsDevice = new GraphicsDevice(PreferredBackBufferWidth, PreferredBackBufferHeight);
-
     public void ApplyChanges() => GraphicsDevice?.ResetBackBuffer(PreferredBackBufferWidth, PreferredBackBufferHeight);
 }

@@ -1,6 +1,5 @@
-// Stand-in for FNA's graphics (Microsoft.Xna.Framework.Graphics) and the fork's OpenXR calls: the
-// device draws no pixels but keeps, per target, the draws since the target was last cleared. It
-// logs its creation as FNA3D does and takes OpenXR from the runtime that SDL loaded.
+// Stand-in for FNA's graphics with the fork's OpenXR calls: no pixels, but each target (back buffer or
+// render target) keeps the draws since it was last cleared.
 using System.Runtime.InteropServices;
 using SDL3;
 using Silk.NET.OpenXR;
@@ -10,29 +9,26 @@ namespace Microsoft.Xna.Framework.Graphics;
 public enum GraphicsProfile { Reach, HiDef }
 public enum PrimitiveType { TriangleList }
 public enum SpriteEffects { None }
-
 public class BlendState { public static readonly BlendState NonPremultiplied = new(); }
 public class RasterizerState { public bool ScissorTestEnable; }
 public class PresentationParameters { public int BackBufferWidth, BackBufferHeight; }
 public record struct Viewport(int X, int Y, int Width, int Height);
 
-/// <summary>What one draw put on its target: a sprite's unrotated bounds, or a primitive batch's
-/// scissor rectangle.</summary>
+/// <summary>A sprite's unrotated bounds, or a primitive batch's scissor rectangle.</summary>
 public record DrawCall(Texture2D Texture, Rectangle Bounds, Color Color, float Rotation, int Triangles);
 
 public class Texture2D(GraphicsDevice graphicsDevice, int width, int height) : IDisposable
 {
     private byte[] _data = new byte[width * height * 4];
-
-    public GraphicsDevice GraphicsDevice { get; } = graphicsDevice;
-    public int Width { get; } = width;
-    public int Height { get; } = height;
+    public GraphicsDevice GraphicsDevice => graphicsDevice;
+    public int Width => width;
+    public int Height => height;
     public bool IsDisposed { get; private set; }
 
     public void SetData(byte[] data) => _data = [..data];
     public void GetData(byte[] data) => _data.CopyTo(data, 0);
     public void Dispose() => IsDisposed = true;
-    public override string ToString() => $"Texture2D {Width}x{Height}";
+    public override string ToString() => $"Texture2D {width}x{height}";
 }
 
 public class RenderTarget2D(GraphicsDevice device, int width, int height) : Texture2D(device, width, height)
@@ -45,22 +41,19 @@ public class SpriteBatch(GraphicsDevice graphicsDevice)
     private readonly List<DrawCall> _batch = [];
 
     public void Begin() => _batch.Clear();
+    public void End() => graphicsDevice.Target.AddRange(_batch);
 
+    // The origin (in texels) lands on position.
     public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation,
-        Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth)
-    {
-        // The origin (in texels) lands on position, so the unrotated top-left is shifted back by it.
-        float x = position.X - origin.X * scale.X, y = position.Y - origin.Y * scale.Y;
-        _batch.Add(new DrawCall(texture, new Rectangle((int)MathF.Round(x), (int)MathF.Round(y),
-            (int)MathF.Round(texture.Width * scale.X), (int)MathF.Round(texture.Height * scale.Y)), color, rotation, 2));
-    }
+        Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth) =>
+        _batch.Add(new DrawCall(texture, new Rectangle(Round(position.X - origin.X * scale.X), Round(position.Y - origin.Y * scale.Y),
+            Round(texture.Width * scale.X), Round(texture.Height * scale.Y)), color, rotation, 2));
 
-    public void End() => graphicsDevice.Record(_batch);
+    private static int Round(float value) => (int)MathF.Round(value);
 }
 
-public unsafe class GraphicsDevice : IDisposable
+public unsafe class GraphicsDevice
 {
-    private const string XrEnable = "SDL.gpu.device.create.xr.enable";
     private readonly List<DrawCall> _backBuffer = [];
     private readonly ulong _xrInstance;
 
@@ -71,22 +64,19 @@ public unsafe class GraphicsDevice : IDisposable
     public Rectangle ScissorRectangle { get; set; }
     public Texture2D[] Textures { get; } = new Texture2D[16];
     public RenderTarget2D RenderTarget { get; private set; }
-
-    /// <summary>The draws on the current target since it was last cleared.</summary>
     public IReadOnlyList<DrawCall> Draws => Target;
-    private List<DrawCall> Target => RenderTarget?.Draws ?? _backBuffer;
+    internal List<DrawCall> Target => RenderTarget?.Draws ?? _backBuffer;
 
+    // XR needs Vulkan (SDL_VULKAN_LIBRARY names another loader, as in SDL); then the instance and
+    // system are the runtime stand-in's, 1, handed out as SDL would.
     internal GraphicsDevice(int width, int height)
     {
         ResetBackBuffer(width, height);
         SDL.SDL_Log("SDL_GPU Driver: stand-in");
         FNALoggerEXT.LogInfo("FNA3D Driver: SDLGPU");
-
         uint props = SDL.SDL_GetGlobalProperties();
-        if (!SDL.SDL_GetBooleanProperty(props, XrEnable, false))
+        if (!SDL.SDL_GetBooleanProperty(props, "SDL.gpu.device.create.xr.enable", false))
             return;
-
-        // SDL's GPU device needs Vulkan for OpenXR; SDL_VULKAN_LIBRARY names another loader, as in SDL.
         if (!NativeLibrary.TryLoad(SDL.SDL_GetHint("SDL_VULKAN_LIBRARY") ?? "libvulkan.so.1", out nint vulkan))
         {
             const string error = "Failed to create SDLGPU device: SDL_HINT_GPU_DRIVER vulkan unsupported!";
@@ -95,41 +85,28 @@ public unsafe class GraphicsDevice : IDisposable
             return;
         }
         NativeLibrary.Free(vulkan);
-
-        // SDL would create the instance here; the runtime stand-in's instance and system are both 1.
-        _xrInstance = 1;
-        *(ulong*)SDL.SDL_GetPointerProperty(props, "SDL.gpu.device.create.xr.instance_out", 0) = _xrInstance;
+        *(ulong*)SDL.SDL_GetPointerProperty(props, "SDL.gpu.device.create.xr.instance_out", 0) = _xrInstance = 1;
         *(ulong*)SDL.SDL_GetPointerProperty(props, "SDL.gpu.device.create.xr.system_id_out", 0) = 1;
     }
 
     internal void ResetBackBuffer(int width, int height)
     {
-        PresentationParameters.BackBufferWidth = width;
-        PresentationParameters.BackBufferHeight = height;
+        (PresentationParameters.BackBufferWidth, PresentationParameters.BackBufferHeight) = (width, height);
         Viewport = new Viewport(0, 0, width, height);
     }
 
-    internal void Record(IEnumerable<DrawCall> draws) => Target.AddRange(draws);
-
     public void Clear(Color color) => Target.Clear();
-
-    public void SetRenderTarget(RenderTarget2D target)
-    {
-        RenderTarget = target;
-        Viewport = target == null
-            ? new Viewport(0, 0, PresentationParameters.BackBufferWidth, PresentationParameters.BackBufferHeight)
-            : new Viewport(0, 0, target.Width, target.Height);
-    }
+    public void SetRenderTarget(RenderTarget2D target) => RenderTarget = target;
 
     public void DrawUserIndexedPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset,
         int numVertices, ushort[] indexData, int indexOffset, int primitiveCount) where T : struct =>
-        Record([new DrawCall(Textures[0], ScissorRectangle, Color.White, 0, primitiveCount)]);
+        Target.Add(new DrawCall(Textures[0], ScissorRectangle, Color.White, 0, primitiveCount));
 
     private nint XrFunction(string name)
     {
         nint function;
         fixed (byte* utf8 = System.Text.Encoding.UTF8.GetBytes(name + '\0'))
-            XR.Call(XrInterop.SDL_OpenXR_GetXrGetInstanceProcAddr(), _xrInstance, utf8, &function);
+            XR.Call(SDL_OpenXR_GetXrGetInstanceProcAddr(), _xrInstance, utf8, &function);
         return function;
     }
 
@@ -139,6 +116,7 @@ public unsafe class GraphicsDevice : IDisposable
         return XR.Call(XrFunction("xrCreateSession"), _xrInstance, &createInfo, &session) == Result.Success ? new Session(session) : null;
     }
 
+    // Three images, as the runtime stand-in cycles through.
     public Swapchain? CreateXrSwapchain(Session session, int width, int height, out RenderTarget2D[] images, out nint handle)
     {
         SwapchainCreateInfo info = new()
@@ -155,11 +133,5 @@ public unsafe class GraphicsDevice : IDisposable
 
     public void DestroyXrSwapchain(Swapchain swapchain, nint handle) => XR.Call(XrFunction("xrDestroySwapchain"), swapchain.Handle);
 
-    public void Dispose() { }
-}
-
-internal static partial class XrInterop
-{
-    [LibraryImport("SDL3")]
-    internal static partial nint SDL_OpenXR_GetXrGetInstanceProcAddr();
+    [DllImport("SDL3")] private static extern nint SDL_OpenXR_GetXrGetInstanceProcAddr();
 }

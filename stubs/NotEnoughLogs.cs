@@ -1,5 +1,4 @@
-// Stand-in for the NotEnoughLogs logging library: a small working logger, written from the
-// engine's calls.
+// Stand-in for the NotEnoughLogs library: a small working logger.
 using NotEnoughLogs.Behaviour;
 
 namespace NotEnoughLogs
@@ -21,19 +20,12 @@ namespace NotEnoughLogs
                 configuration.Behaviour.Log(level, category.ToString(), message);
         }
 
-        public void LogTrace(Enum category, string message) => Log(LogLevel.Trace, category, message);
         public void LogDebug(Enum category, string message) => Log(LogLevel.Debug, category, message);
+        public void LogDebug(Enum category, string format, params object[] args) => LogDebug(category, string.Format(format, args));
         public void LogInfo(Enum category, string message) => Log(LogLevel.Info, category, message);
         public void LogWarning(Enum category, string message) => Log(LogLevel.Warning, category, message);
         public void LogError(Enum category, string message) => Log(LogLevel.Error, category, message);
         public void LogCritical(Enum category, string message) => Log(LogLevel.Critical, category, message);
-
-        public void LogTrace(Enum category, string format, params object[] args) => LogTrace(category, string.Format(format, args));
-        public void LogDebug(Enum category, string format, params object[] args) => LogDebug(category, string.Format(format, args));
-        public void LogInfo(Enum category, string format, params object[] args) => LogInfo(category, string.Format(format, args));
-        public void LogWarning(Enum category, string format, params object[] args) => LogWarning(category, string.Format(format, args));
-        public void LogError(Enum category, string format, params object[] args) => LogError(category, string.Format(format, args));
-        public void LogCritical(Enum category, string format, params object[] args) => LogCritical(category, string.Format(format, args));
 
         public void Dispose() => configuration.Behaviour.Dispose();
     }
@@ -47,7 +39,7 @@ namespace NotEnoughLogs.Behaviour
         public virtual void Dispose() { }
     }
 
-    /// <summary>Writes each line to the console as soon as it is logged.</summary>
+    // Writes each line to the console at once.
     public class DirectLoggingBehaviour : LoggingBehaviour
     {
         public override void Log(LogLevel level, string category, string message) =>

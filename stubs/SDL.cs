@@ -1,14 +1,13 @@
-// Stand-in for the SDL3-CS binding (namespace SDL3): the members the engine and the framework
-// stand-in call, bound to the real native SDL3 that the ppy.SDL3-CS package ships.
+// Stand-in for the SDL3-CS binding: the members called here, bound to the native SDL3 of ppy.SDL3-CS.
 using System.Runtime.InteropServices;
 
 namespace SDL3;
 
-public static unsafe partial class SDL
+public static unsafe class SDL
 {
     private const string Lib = "SDL3";
 
-    /// <summary>SDL's bool, one byte wide.</summary>
+    // SDL's bool is one byte.
     public readonly struct SDLBool(bool value)
     {
         private readonly byte _value = value ? (byte)1 : (byte)0;
@@ -40,8 +39,7 @@ public static unsafe partial class SDL
         SetLogOutputFunction(callback, userdata);
     }
 
-    [DllImport(Lib, EntryPoint = "SDL_SetLogOutputFunction")]
-    private static extern void SetLogOutputFunction(SDL_LogOutputFunction callback, nint userdata);
+    [DllImport(Lib, EntryPoint = "SDL_SetLogOutputFunction")] private static extern void SetLogOutputFunction(SDL_LogOutputFunction callback, nint userdata);
 
     // SDL owns the returned strings, so they are read, never freed.
     public static string SDL_GetError() => Marshal.PtrToStringUTF8(GetError());
@@ -49,42 +47,17 @@ public static unsafe partial class SDL
     public static string SDL_GetStringProperty(uint props, string name, string defaultValue) =>
         Marshal.PtrToStringUTF8(GetStringProperty(props, name, 0)) ?? defaultValue;
 
-    [LibraryImport(Lib, EntryPoint = "SDL_GetError")]
-    private static partial nint GetError();
-
-    [LibraryImport(Lib, EntryPoint = "SDL_GetHint", StringMarshalling = StringMarshalling.Utf8)]
-    private static partial nint GetHint(string name);
-
-    [LibraryImport(Lib, EntryPoint = "SDL_GetStringProperty", StringMarshalling = StringMarshalling.Utf8)]
-    private static partial nint GetStringProperty(uint props, string name, nint defaultValue);
-
-    [LibraryImport(Lib, StringMarshalling = StringMarshalling.Utf8)]
-    public static partial SDLBool SDL_SetHint(string name, string value);
-
-    [LibraryImport(Lib, StringMarshalling = StringMarshalling.Utf8)]
-    public static partial void SDL_Log(string message);
-
-    [LibraryImport(Lib)]
-    public static partial uint SDL_GetGlobalProperties();
-
-    [LibraryImport(Lib, StringMarshalling = StringMarshalling.Utf8)]
-    public static partial SDLBool SDL_SetBooleanProperty(uint props, string name, SDLBool value);
-
-    [LibraryImport(Lib, StringMarshalling = StringMarshalling.Utf8)]
-    public static partial SDLBool SDL_SetPointerProperty(uint props, string name, nint value);
-
-    [LibraryImport(Lib, StringMarshalling = StringMarshalling.Utf8)]
-    public static partial SDLBool SDL_SetStringProperty(uint props, string name, string value);
-
-    [LibraryImport(Lib, StringMarshalling = StringMarshalling.Utf8)]
-    public static partial SDLBool SDL_SetNumberProperty(uint props, string name, long value);
-
-    [LibraryImport(Lib, StringMarshalling = StringMarshalling.Utf8)]
-    public static partial SDLBool SDL_GetBooleanProperty(uint props, string name, SDLBool defaultValue);
-
-    [LibraryImport(Lib, StringMarshalling = StringMarshalling.Utf8)]
-    public static partial nint SDL_GetPointerProperty(uint props, string name, nint defaultValue);
-
-    [LibraryImport(Lib, StringMarshalling = StringMarshalling.Utf8)]
-    public static partial long SDL_GetNumberProperty(uint props, string name, long defaultValue);
+    [DllImport(Lib, EntryPoint = "SDL_GetError")] private static extern nint GetError();
+    [DllImport(Lib, EntryPoint = "SDL_GetHint")] private static extern nint GetHint(string name);
+    [DllImport(Lib, EntryPoint = "SDL_GetStringProperty")] private static extern nint GetStringProperty(uint props, string name, nint defaultValue);
+    [DllImport(Lib)] public static extern SDLBool SDL_SetHint(string name, string value);
+    [DllImport(Lib)] public static extern void SDL_Log(string message);
+    [DllImport(Lib)] public static extern uint SDL_GetGlobalProperties();
+    [DllImport(Lib)] public static extern SDLBool SDL_SetBooleanProperty(uint props, string name, SDLBool value);
+    [DllImport(Lib)] public static extern SDLBool SDL_SetPointerProperty(uint props, string name, nint value);
+    [DllImport(Lib)] public static extern SDLBool SDL_SetStringProperty(uint props, string name, string value);
+    [DllImport(Lib)] public static extern SDLBool SDL_SetNumberProperty(uint props, string name, long value);
+    [DllImport(Lib)] public static extern SDLBool SDL_GetBooleanProperty(uint props, string name, SDLBool defaultValue);
+    [DllImport(Lib)] public static extern nint SDL_GetPointerProperty(uint props, string name, nint defaultValue);
+    [DllImport(Lib)] public static extern long SDL_GetNumberProperty(uint props, string name, long defaultValue);
 }

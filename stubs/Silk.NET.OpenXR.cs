@@ -1,44 +1,24 @@
-// Stand-in for the Silk.NET.OpenXR binding: the functions and types the engine uses, laid out as in
-// openxr/openxr.h, each function resolved once through the native context and called directly.
-using System.Runtime.InteropServices;
+// Stand-in for the Silk.NET.OpenXR binding: the types the engine uses, laid out as in openxr.h, and its
+// functions, each resolved once through the native context.
 using Silk.NET.Core.Contexts;
 
 namespace Silk.NET.OpenXR;
 
-public enum Result
-{
-    Success = 0,
-    EventUnavailable = 4,
-    ErrorHandleInvalid = -12,
-    ErrorSessionNotRunning = -16,
-    ErrorLayerInvalid = -23,
-    ErrorSessionNotReady = -28,
-    ErrorCallOrderInvalid = -37,
-}
+// Only the members the engine names; other results print as numbers.
+public enum Result { Success = 0, EventUnavailable = 4 }
 
 public enum StructureType
 {
-    TypeSessionCreateInfo = 8,
-    TypeSwapchainCreateInfo = 9,
-    TypeSessionBeginInfo = 10,
-    TypeFrameEndInfo = 12,
-    TypeEventDataBuffer = 16,
-    TypeEventDataSessionStateChanged = 18,
-    TypeFrameWaitInfo = 33,
-    TypeCompositionLayerQuad = 36,
-    TypeReferenceSpaceCreateInfo = 37,
-    TypeFrameState = 44,
-    TypeFrameBeginInfo = 46,
-    TypeSwapchainImageAcquireInfo = 55,
-    TypeSwapchainImageWaitInfo = 56,
-    TypeSwapchainImageReleaseInfo = 57,
+    TypeSessionCreateInfo = 8, TypeSwapchainCreateInfo = 9, TypeSessionBeginInfo = 10, TypeFrameEndInfo = 12,
+    TypeEventDataSessionStateChanged = 18, TypeFrameWaitInfo = 33, TypeCompositionLayerQuad = 36,
+    TypeReferenceSpaceCreateInfo = 37, TypeFrameState = 44, TypeFrameBeginInfo = 46,
+    TypeSwapchainImageAcquireInfo = 55, TypeSwapchainImageWaitInfo = 56, TypeSwapchainImageReleaseInfo = 57,
 }
 
 public enum SessionState { Unknown, Idle, Ready, Synchronized, Visible, Focused, Stopping, LossPending, Exiting }
 public enum ReferenceSpaceType { Local = 2 }
 public enum ViewConfigurationType { PrimaryStereo = 2 }
 public enum EnvironmentBlendMode { Opaque = 1 }
-public enum EyeVisibility { Both }
 
 public readonly record struct Instance(ulong Handle);
 public readonly record struct Session(ulong Handle);
@@ -54,33 +34,33 @@ public struct Extent2Di { public int Width, Height; }
 public struct Rect2Di { public Offset2Di Offset; public Extent2Di Extent; }
 public struct SwapchainSubImage { public Swapchain Swapchain; public Rect2Di ImageRect; public uint ImageArrayIndex; }
 
-public unsafe struct SessionCreateInfo { public StructureType Type; public void* Next; public ulong CreateFlags; public ulong SystemId; }
-public unsafe struct SessionBeginInfo { public StructureType Type; public void* Next; public ViewConfigurationType PrimaryViewConfigurationType; }
-public unsafe struct ReferenceSpaceCreateInfo { public StructureType Type; public void* Next; public ReferenceSpaceType ReferenceSpaceType; public Posef PoseInReferenceSpace; }
-public unsafe struct EventDataBuffer { public StructureType Type; public void* Next; public fixed byte Varying[4000]; }
-public unsafe struct EventDataSessionStateChanged { public StructureType Type; public void* Next; public Session Session; public SessionState State; public long Time; }
-public unsafe struct FrameWaitInfo { public StructureType Type; public void* Next; }
-public unsafe struct FrameState { public StructureType Type; public void* Next; public long PredictedDisplayTime; public long PredictedDisplayPeriod; public uint ShouldRender; }
-public unsafe struct FrameBeginInfo { public StructureType Type; public void* Next; }
-public unsafe struct CompositionLayerBaseHeader { public StructureType Type; public void* Next; public ulong LayerFlags; public Space Space; }
-public unsafe struct CompositionLayerQuad
+public struct SessionCreateInfo { public StructureType Type; public nint Next; public ulong CreateFlags, SystemId; }
+public struct SessionBeginInfo { public StructureType Type; public nint Next; public ViewConfigurationType PrimaryViewConfigurationType; }
+public struct ReferenceSpaceCreateInfo { public StructureType Type; public nint Next; public ReferenceSpaceType ReferenceSpaceType; public Posef PoseInReferenceSpace; }
+public unsafe struct EventDataBuffer { public StructureType Type; public nint Next; public fixed byte Varying[4000]; }
+public struct EventDataSessionStateChanged { public StructureType Type; public nint Next; public Session Session; public SessionState State; public long Time; }
+public struct FrameWaitInfo { public StructureType Type; public nint Next; }
+public struct FrameState { public StructureType Type; public nint Next; public long PredictedDisplayTime, PredictedDisplayPeriod; public uint ShouldRender; }
+public struct FrameBeginInfo { public StructureType Type; public nint Next; }
+public struct CompositionLayerBaseHeader { public StructureType Type; public nint Next; public ulong LayerFlags; public Space Space; }
+public struct CompositionLayerQuad
 {
-    public StructureType Type; public void* Next; public ulong LayerFlags; public Space Space;
-    public EyeVisibility EyeVisibility; public SwapchainSubImage SubImage; public Posef Pose; public Extent2Df Size;
+    public StructureType Type; public nint Next; public ulong LayerFlags; public Space Space;
+    public int EyeVisibility; public SwapchainSubImage SubImage; public Posef Pose; public Extent2Df Size;
 }
 public unsafe struct FrameEndInfo
 {
-    public StructureType Type; public void* Next; public long DisplayTime;
+    public StructureType Type; public nint Next; public long DisplayTime;
     public EnvironmentBlendMode EnvironmentBlendMode; public uint LayerCount; public CompositionLayerBaseHeader** Layers;
 }
-public unsafe struct SwapchainCreateInfo
+public struct SwapchainCreateInfo
 {
-    public StructureType Type; public void* Next; public ulong CreateFlags; public ulong UsageFlags; public long Format;
+    public StructureType Type; public nint Next; public ulong CreateFlags, UsageFlags; public long Format;
     public uint SampleCount, Width, Height, FaceCount, ArraySize, MipCount;
 }
-public unsafe struct SwapchainImageAcquireInfo { public StructureType Type; public void* Next; }
-public unsafe struct SwapchainImageWaitInfo { public StructureType Type; public void* Next; public long Timeout; }
-public unsafe struct SwapchainImageReleaseInfo { public StructureType Type; public void* Next; }
+public struct SwapchainImageAcquireInfo { public StructureType Type; public nint Next; }
+public struct SwapchainImageWaitInfo { public StructureType Type; public nint Next; public long Timeout; }
+public struct SwapchainImageReleaseInfo { public StructureType Type; public nint Next; }
 
 public unsafe class XR(INativeContext context) : IDisposable
 {

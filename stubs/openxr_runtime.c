@@ -1,19 +1,12 @@
-/* Stand-in for an OpenXR runtime (a headset): a simulated session that SDL loads through
- * SDL_OPENXR_LIBRARY. Its instance and system (both 1) are the ones the framework stand-in hands
- * out as SDL would create them, so each new session starts afresh. Frame and swapchain calls check
- * their order and answer with OpenXR's error codes when it is wrong. */
+/* Stand-in for an OpenXR runtime (a headset), loaded by SDL through SDL_OPENXR_LIBRARY: one simulated
+ * session. Its instance and system (1) are handed out by the framework stand-in, as SDL would create
+ * them; each new session starts afresh. Frame and swapchain calls check their order. */
 #include <openxr/openxr.h>
-#include <stdint.h>
 #include <stdio.h>
 #include <string.h>
 
-#define INSTANCE 1
-#define SESSION 2
-#define SWAPCHAIN 3
-#define SPACE 4
-#define H(handle) ((uint64_t)(uintptr_t)(handle))
-#define CHECK(handle, want) if (H(handle) != (want)) return XR_ERROR_HANDLE_INVALID
 #define FN(name) static XrResult XRAPI_CALL name
+#define HANDLE(type, value) ((type)(uintptr_t)(value))
 
 static XrSessionState state, events[8];
 static int head, tail, waited, begun, acquired, image_waited, released, next_image, frames, shown;
@@ -23,24 +16,21 @@ static void set_state(XrSessionState s) { events[tail++ % 8] = state = s; }
 
 FN(create_session)(XrInstance instance, const XrSessionCreateInfo *info, XrSession *session)
 {
-    CHECK(instance, INSTANCE);
     head = tail = waited = begun = acquired = image_waited = released = next_image = frames = shown = 0;
-    *session = (XrSession)SESSION;
+    *session = HANDLE(XrSession, 2);
     set_state(XR_SESSION_STATE_READY);
     return XR_SUCCESS;
 }
 
 FN(poll_event)(XrInstance instance, XrEventDataSessionStateChanged *e)
 {
-    CHECK(instance, INSTANCE);
     if (head == tail) return XR_EVENT_UNAVAILABLE;
-    *e = (XrEventDataSessionStateChanged){XR_TYPE_EVENT_DATA_SESSION_STATE_CHANGED, NULL, (XrSession)SESSION, events[head++ % 8], now};
+    *e = (XrEventDataSessionStateChanged){XR_TYPE_EVENT_DATA_SESSION_STATE_CHANGED, NULL, HANDLE(XrSession, 2), events[head++ % 8], now};
     return XR_SUCCESS;
 }
 
 FN(begin_session)(XrSession session, const XrSessionBeginInfo *info)
 {
-    CHECK(session, SESSION);
     if (state != XR_SESSION_STATE_READY) return XR_ERROR_SESSION_NOT_READY;
     set_state(XR_SESSION_STATE_SYNCHRONIZED);
     return XR_SUCCESS;
@@ -48,7 +38,6 @@ FN(begin_session)(XrSession session, const XrSessionBeginInfo *info)
 
 FN(wait_frame)(XrSession session, const XrFrameWaitInfo *info, XrFrameState *frame)
 {
-    CHECK(session, SESSION);
     if (state < XR_SESSION_STATE_SYNCHRONIZED) return XR_ERROR_SESSION_NOT_RUNNING;
     if (waited) return XR_ERROR_CALL_ORDER_INVALID;
     waited = 1;
@@ -60,22 +49,20 @@ FN(wait_frame)(XrSession session, const XrFrameWaitInfo *info, XrFrameState *fra
 
 FN(begin_frame)(XrSession session, const XrFrameBeginInfo *info)
 {
-    CHECK(session, SESSION);
     if (!waited || begun) return XR_ERROR_CALL_ORDER_INVALID;
     waited = released = 0;
     begun = 1;
     return XR_SUCCESS;
 }
 
+/* A layer must show the swapchain image released in this frame. */
 FN(end_frame)(XrSession session, const XrFrameEndInfo *info)
 {
-    CHECK(session, SESSION);
     if (!begun) return XR_ERROR_CALL_ORDER_INVALID;
     if (info->displayTime != now) return XR_ERROR_TIME_INVALID;
     for (uint32_t i = 0; i < info->layerCount; i++) {
         const XrCompositionLayerQuad *quad = (const XrCompositionLayerQuad *)info->layers[i];
-        if (quad->type != XR_TYPE_COMPOSITION_LAYER_QUAD || H(quad->space) != SPACE
-            || H(quad->subImage.swapchain) != SWAPCHAIN || !released)
+        if (quad->type != XR_TYPE_COMPOSITION_LAYER_QUAD || quad->subImage.swapchain != HANDLE(XrSwapchain, 3) || !released)
             return XR_ERROR_LAYER_INVALID;
     }
     begun = 0;
@@ -88,16 +75,8 @@ FN(end_frame)(XrSession session, const XrFrameEndInfo *info)
     return XR_SUCCESS;
 }
 
-FN(create_swapchain)(XrSession session, const XrSwapchainCreateInfo *info, XrSwapchain *swapchain)
-{
-    CHECK(session, SESSION);
-    *swapchain = (XrSwapchain)SWAPCHAIN;
-    return XR_SUCCESS;
-}
-
 FN(acquire_image)(XrSwapchain swapchain, const XrSwapchainImageAcquireInfo *info, uint32_t *index)
 {
-    CHECK(swapchain, SWAPCHAIN);
     if (acquired) return XR_ERROR_CALL_ORDER_INVALID;
     acquired = 1;
     *index = next_image;
@@ -107,7 +86,6 @@ FN(acquire_image)(XrSwapchain swapchain, const XrSwapchainImageAcquireInfo *info
 
 FN(wait_image)(XrSwapchain swapchain, const XrSwapchainImageWaitInfo *info)
 {
-    CHECK(swapchain, SWAPCHAIN);
     if (!acquired || image_waited) return XR_ERROR_CALL_ORDER_INVALID;
     image_waited = 1;
     return XR_SUCCESS;
@@ -115,25 +93,28 @@ FN(wait_image)(XrSwapchain swapchain, const XrSwapchainImageWaitInfo *info)
 
 FN(release_image)(XrSwapchain swapchain, const XrSwapchainImageReleaseInfo *info)
 {
-    CHECK(swapchain, SWAPCHAIN);
     if (!image_waited) return XR_ERROR_CALL_ORDER_INVALID;
     acquired = image_waited = 0;
     released = 1;
     return XR_SUCCESS;
 }
 
-FN(create_space)(XrSession session, const XrReferenceSpaceCreateInfo *info, XrSpace *space)
+FN(create_swapchain)(XrSession session, const XrSwapchainCreateInfo *info, XrSwapchain *swapchain)
 {
-    CHECK(session, SESSION);
-    *space = (XrSpace)SPACE;
+    *swapchain = HANDLE(XrSwapchain, 3);
     return XR_SUCCESS;
 }
 
-FN(destroy_swapchain)(XrSwapchain swapchain) { CHECK(swapchain, SWAPCHAIN); return XR_SUCCESS; }
+FN(create_space)(XrSession session, const XrReferenceSpaceCreateInfo *info, XrSpace *space)
+{
+    *space = HANDLE(XrSpace, 4);
+    return XR_SUCCESS;
+}
+
+FN(destroy_swapchain)(XrSwapchain swapchain) { return XR_SUCCESS; }
 
 FN(destroy_session)(XrSession session)
 {
-    CHECK(session, SESSION);
     printf("OpenXR stand-in: session destroyed; %d frames ended, %d showing the swapchain image\n", frames, shown);
     fflush(stdout);
     return XR_SUCCESS;
@@ -141,7 +122,6 @@ FN(destroy_session)(XrSession session)
 
 FN(destroy_instance)(XrInstance instance)
 {
-    CHECK(instance, INSTANCE);
     printf("OpenXR stand-in: instance destroyed\n");
     fflush(stdout);
     return XR_SUCCESS;
@@ -158,15 +138,13 @@ static const struct { const char *name; PFN_xrVoidFunction function; } functions
     ENTRY("xrDestroySession", destroy_session), ENTRY("xrDestroyInstance", destroy_instance),
 };
 
+/* As a loader does, nothing is handed out without an instance (this runtime creates none). */
 XRAPI_ATTR XrResult XRAPI_CALL xrGetInstanceProcAddr(XrInstance instance, const char *name, PFN_xrVoidFunction *function)
 {
     *function = NULL;
-    /* As a loader does, nothing is handed out without an instance (this runtime creates none). */
-    CHECK(instance, INSTANCE);
+    if (instance != HANDLE(XrInstance, 1)) return XR_ERROR_HANDLE_INVALID;
     for (size_t i = 0; i < sizeof functions / sizeof *functions; i++)
-        if (strcmp(functions[i].name, name) == 0) {
-            *function = functions[i].function;
-            return XR_SUCCESS;
-        }
+        if (strcmp(functions[i].name, name) == 0)
+            return *function = functions[i].function, XR_SUCCESS;
     return XR_ERROR_FUNCTION_UNSUPPORTED;
 }

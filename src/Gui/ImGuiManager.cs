@@ -9,20 +9,19 @@ using Vector2 = System.Numerics.Vector2;
 namespace GeckoEngine.Gui;
 
 /// <summary>
-/// Runs one Dear ImGui context for the game: Update starts a frame that game code can fill after
-/// base.Update, and Draw renders it over the scene. A lock keeps the two apart when they run on two
-/// threads; Draw may run more than once a frame (window and headset) and draws the same lists.
+/// One Dear ImGui context: Update starts a frame that game code fills after base.Update, Draw renders
+/// it over the scene. The lock keeps them apart on two threads; a second Draw in a frame (the
+/// headset's) draws the same lists again.
 /// </summary>
 public unsafe class ImGuiManager : IDisposable
 {
     private readonly GeckoGame _game;
-    private readonly object _lock = new();
+    private readonly Lock _lock = new();
     private readonly RasterizerState _scissor = new() { ScissorTestEnable = true };
     private nint _context;
     private bool _frameBegun;
-    private XnaTexture _fontTexture;
     // Draw commands name their texture by a handle to its XnaTexture.
-    private GCHandle _fontHandle;
+    private GCHandle _fontTexture;
 
     public ImGuiManager(GeckoGame game)
     {
@@ -42,12 +41,18 @@ public unsafe class ImGuiManager : IDisposable
         lock (_lock)
         {
             if (_context == 0) return;
-            // Update runs first once the device exists, so the atlas is uploaded before any frame.
-            if (_fontTexture == null) UploadFontAtlas();
+            ImGuiIOPtr io = ImGui.GetIO();
+            // The first update comes after the device exists and before any frame.
+            if (!_fontTexture.IsAllocated)
+            {
+                io.Fonts.GetTexDataAsRGBA32(out byte* pixels, out int width, out int height);
+                _fontTexture = GCHandle.Alloc(XnaTexture.FromRawBytes(_game.GraphicsDevice, new ReadOnlySpan<byte>(pixels, width * height * 4), width, height));
+                io.Fonts.SetTexID(GCHandle.ToIntPtr(_fontTexture));
+                io.Fonts.ClearTexData();
+            }
             // A frame that was never drawn is closed before the next begins.
             if (_frameBegun) ImGui.EndFrame();
 
-            ImGuiIOPtr io = ImGui.GetIO();
             PresentationParameters backBuffer = _game.GraphicsDevice.PresentationParameters;
             io.DisplaySize = new Vector2(backBuffer.BackBufferWidth, backBuffer.BackBufferHeight);
             // ImGui refuses a zero time step, which two quick updates can measure.
@@ -57,26 +62,13 @@ public unsafe class ImGuiManager : IDisposable
         }
     }
 
-    private void UploadFontAtlas()
-    {
-        ImFontAtlasPtr fonts = ImGui.GetIO().Fonts;
-        fonts.GetTexDataAsRGBA32(out byte* pixels, out int width, out int height);
-        _fontTexture = XnaTexture.FromRawBytes(_game.GraphicsDevice, new ReadOnlySpan<byte>(pixels, width * height * 4), width, height);
-        _fontHandle = GCHandle.Alloc(_fontTexture);
-        fonts.SetTexID(GCHandle.ToIntPtr(_fontHandle));
-        fonts.ClearTexData();
-    }
-
     public void Draw(GameTime gameTime)
     {
         lock (_lock)
         {
-            if (_context == 0 || _fontTexture == null) return;
-            if (_frameBegun)
-            {
-                ImGui.Render();
-                _frameBegun = false;
-            }
+            if (_context == 0 || !_fontTexture.IsAllocated) return;
+            if (_frameBegun) ImGui.Render();
+            _frameBegun = false;
 
             GraphicsDevice device = _game.GraphicsDevice;
             device.RasterizerState = _scissor;
@@ -89,7 +81,7 @@ public unsafe class ImGuiManager : IDisposable
                 for (int i = 0; i < list.CmdBuffer.Size; i++)
                 {
                     ImDrawCmdPtr command = list.CmdBuffer[i];
-                    Vector4 clip = command.ClipRect - new Vector4(drawData.DisplayPos, drawData.DisplayPos.X, drawData.DisplayPos.Y);
+                    Vector4 clip = command.ClipRect;
                     device.ScissorRectangle = new Rectangle((int)clip.X, (int)clip.Y, (int)(clip.Z - clip.X), (int)(clip.W - clip.Y));
                     device.Textures[0] = ((XnaTexture)GCHandle.FromIntPtr(command.TextureId).Target).TextureXna;
                     device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, vertices, (int)command.VtxOffset,
@@ -106,8 +98,9 @@ public unsafe class ImGuiManager : IDisposable
             if (_context == 0) return;
             ImGui.DestroyContext(_context);
             _context = 0;
-            if (_fontHandle.IsAllocated) _fontHandle.Free();
-            _fontTexture?.TextureXna.Dispose();
+            if (!_fontTexture.IsAllocated) return;
+            ((XnaTexture)_fontTexture.Target).TextureXna.Dispose();
+            _fontTexture.Free();
         }
         GC.SuppressFinalize(this);
     }

@@ -13,13 +13,13 @@ public class StartupManager(Logger logger) : IDisposable
 
     public void Step(string name)
     {
-        logger.LogInfo(GeckoCategory.Startup, "{0} (previous step took {1}ms)", name, _step.ElapsedMilliseconds);
+        logger.LogInfo(GeckoCategory.Startup, $"{name} (previous step took {_step.ElapsedMilliseconds}ms)");
         _step.Restart();
     }
 
     public void Dispose()
     {
-        logger.LogInfo(GeckoCategory.Startup, "Startup took {0}ms", _total.ElapsedMilliseconds);
+        logger.LogInfo(GeckoCategory.Startup, $"Startup took {_total.ElapsedMilliseconds}ms");
         GC.SuppressFinalize(this);
     }
 }

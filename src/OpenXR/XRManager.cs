@@ -244,22 +244,18 @@ public class XRManager : IDisposable
         if (!_running)
             return;
 
-        // A layer is handed on only when this frame drew into a swapchain image and released it.
+        // A layer shows the swapchain image only when one was drawn and released this frame.
         bool drawn = _swapchainIndex != uint.MaxValue;
         _swapchainIndex = uint.MaxValue;
+        Extent2Di extent = new() { Width = _textures[0].Width, Height = _textures[0].Height };
         CompositionLayerQuad layer = new()
         {
             Type = StructureType.TypeCompositionLayerQuad,
             Space = _space,
-            EyeVisibility = EyeVisibility.Both,
-            SubImage = new SwapchainSubImage
-            {
-                Swapchain = _swapchain,
-                ImageRect = new Rect2Di { Extent = new Extent2Di { Width = _textures[0].Width, Height = _textures[0].Height } },
-            },
-            // One metre in front of the viewer, one metre high.
+            SubImage = new SwapchainSubImage { Swapchain = _swapchain, ImageRect = new Rect2Di { Extent = extent } },
+            // A metre in front of the viewer, a metre high.
             Pose = new Posef { Orientation = new Quaternionf { W = 1 }, Position = new Vector3f { Z = -1 } },
-            Size = new Extent2Df { Width = (float)_textures[0].Width / _textures[0].Height, Height = 1 },
+            Size = new Extent2Df { Width = (float)extent.Width / extent.Height, Height = 1 },
         };
         CompositionLayerBaseHeader* layers = (CompositionLayerBaseHeader*)&layer;
         FrameEndInfo endInfo = new()

@@ -1,4 +1,5 @@
 using GeckoEngine.Configuration;
+using GeckoEngine.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
@@ -8,7 +9,7 @@ using Xunit;
 
 namespace GeckoEngine.Tests;
 
-/// <summary>A game that lets a test act after each update and see its log and each drawn pass.</summary>
+/// <summary>The test scene's game, whose test acts after each update and reads the log and passes.</summary>
 public class TestGame(GeckoEngineConfig config, StringWriter log) : GeckoGame(config)
 {
     public Action<TestGame> AfterUpdate;
@@ -16,13 +17,21 @@ public class TestGame(GeckoEngineConfig config, StringWriter log) : GeckoGame(co
     public readonly List<(RenderTarget2D Target, DrawCall[] Draws)> Passes = [];
     public string Log => log.ToString();
 
-    /// <summary>Makes a game whose window closes after the given number of frames.</summary>
-    public static TestGame Create(int frames, GeckoEngineConfig config = null)
+    public static TestGame Create(int frames, GeckoEngineConfig config = null, Action<TestGame> afterUpdate = null)
     {
         Environment.SetEnvironmentVariable("FNA_STANDIN_FRAMES", $"{frames}");
         StringWriter log = new();
         Console.SetOut(log);
-        return new TestGame(config ?? new GeckoEngineConfig(), log);
+        TestGame game = new(config ?? new GeckoEngineConfig(), log) { AfterUpdate = afterUpdate };
+        game.Root.Add(new DrawableTestScene());
+        return game;
+    }
+
+    public static TestGame Run(int frames, Action<TestGame> afterUpdate = null, GeckoEngineConfig config = null)
+    {
+        TestGame game = Create(frames, config, afterUpdate);
+        game.Run();
+        return game;
     }
 
     public void Reload() => LoadContent();
