@@ -291,8 +291,7 @@ public class GeckoGame : Game, IStoresDependencyContainer
         AfterLoop();
     }
 
-    // The session needs the graphics device; a manager that cannot start one is dropped, as after a
-    // device failure.
+    // The session needs the device; a manager that cannot start one is dropped, as on device failure.
     private void InitializeXR()
     {
         if (_xrManager == null)

@@ -9,5 +9,4 @@ GeckoGame game = new(new GeckoEngineConfig
     ShowLog = args.Contains("--show-log"),
 });
 game.Root.Add(new DrawableTestScene());
-// The game disposes itself when it exits.
 game.Run();

@@ -8,7 +8,6 @@ namespace Microsoft.Xna.Framework;
 public readonly record struct Color(byte R, byte G, byte B, byte A)
 {
     public static Color Black => new(0, 0, 0, 255);
-    public static Color White => new(255, 255, 255, 255);
 }
 
 public record struct Rectangle(int X, int Y, int Width, int Height);
@@ -18,8 +17,8 @@ public interface IGraphicsDeviceManager { void CreateDevice(); }
 
 public static class FNALoggerEXT
 {
-    public static Action<string> LogInfo = Console.WriteLine, LogWarn = Console.WriteLine;
-    public static Func<string, bool> ErrorFirstChanceHandle = _ => false;
+    public static Action<string> LogInfo, LogWarn;
+    public static Func<string, bool> ErrorFirstChanceHandle;
 }
 
 public class GameWindow
@@ -33,7 +32,7 @@ public class GameWindow
     public Rectangle ClientBounds { get; private set; } = new(0, 0, 800, 480);
     public event EventHandler<EventArgs> ClientSizeChanged;
 
-    /// <summary>Resizes the window as a user would: the game hears of it when it polls events.</summary>
+    // As a user would: the game hears of it when it polls events.
     public void Resize(int width, int height) => _pendingSize = new Rectangle(0, 0, width, height);
 
     internal void PollEvents()
@@ -43,7 +42,7 @@ public class GameWindow
         ClientSizeChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    /// <summary>Shows a frame on the next 60 Hz tick; true when the window has closed.</summary>
+    // Waits for a 60 Hz tick; true when the window has closed.
     internal bool Present(IReadOnlyList<DrawCall> draws)
     {
         TimeSpan wait = _nextTick - _clock.Elapsed;
@@ -66,7 +65,6 @@ public class Game : IDisposable
     public GameWindow Window { get; } = new();
     public GraphicsDevice GraphicsDevice => (Services.GetService(typeof(IGraphicsDeviceManager)) as GraphicsDeviceManager)?.GraphicsDevice;
 
-    // The engine's game runs its own loop from the pieces below.
     public virtual void Run() => throw new NotSupportedException();
     public void SuppressDraw() => _suppressDraw = true;
     protected void AssertNotDisposed() => ObjectDisposedException.ThrowIf(_disposed, this);
@@ -110,7 +108,7 @@ public class Game : IDisposable
     protected virtual bool BeginDraw() => GraphicsDevice != null;
     protected virtual void OnExiting(object sender, EventArgs args) { }
 
-    // A pass into a render target (the headset's image) is not shown in the window.
+    // A pass into a render target (the headset's) is not shown.
     protected virtual void EndDraw()
     {
         if (GraphicsDevice.RenderTarget == null && Window.Present(GraphicsDevice.Draws))

@@ -10,12 +10,10 @@ public enum GraphicsProfile { Reach, HiDef }
 public enum PrimitiveType { TriangleList }
 public enum SpriteEffects { None }
 public class BlendState { public static readonly BlendState NonPremultiplied = new(); }
-public class RasterizerState { public bool ScissorTestEnable; }
 public class PresentationParameters { public int BackBufferWidth, BackBufferHeight; }
 public record struct Viewport(int X, int Y, int Width, int Height);
 
-/// <summary>A sprite's unrotated bounds, or a primitive batch's scissor rectangle.</summary>
-public record DrawCall(Texture2D Texture, Rectangle Bounds, Color Color, float Rotation, int Triangles);
+public record DrawCall(Texture2D Texture, Rectangle Bounds, Color Color, float Rotation);
 
 public class Texture2D(GraphicsDevice graphicsDevice, int width, int height) : IDisposable
 {
@@ -43,11 +41,10 @@ public class SpriteBatch(GraphicsDevice graphicsDevice)
     public void Begin() => _batch.Clear();
     public void End() => graphicsDevice.Target.AddRange(_batch);
 
-    // The origin (in texels) lands on position.
     public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation,
         Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth) =>
         _batch.Add(new DrawCall(texture, new Rectangle(Round(position.X - origin.X * scale.X), Round(position.Y - origin.Y * scale.Y),
-            Round(texture.Width * scale.X), Round(texture.Height * scale.Y)), color, rotation, 2));
+            Round(texture.Width * scale.X), Round(texture.Height * scale.Y)), color, rotation));
 
     private static int Round(float value) => (int)MathF.Round(value);
 }
@@ -60,15 +57,14 @@ public unsafe class GraphicsDevice
     public PresentationParameters PresentationParameters { get; } = new();
     public Viewport Viewport { get; set; }
     public BlendState BlendState { get; set; }
-    public RasterizerState RasterizerState { get; set; }
     public Rectangle ScissorRectangle { get; set; }
     public Texture2D[] Textures { get; } = new Texture2D[16];
     public RenderTarget2D RenderTarget { get; private set; }
     public IReadOnlyList<DrawCall> Draws => Target;
     internal List<DrawCall> Target => RenderTarget?.Draws ?? _backBuffer;
 
-    // XR needs Vulkan (SDL_VULKAN_LIBRARY names another loader, as in SDL); then the instance and
-    // system are the runtime stand-in's, 1, handed out as SDL would.
+    // XR needs Vulkan (SDL_VULKAN_LIBRARY names another loader, as in SDL); the runtime stand-in's
+    // instance and system are 1.
     internal GraphicsDevice(int width, int height)
     {
         ResetBackBuffer(width, height);
@@ -100,7 +96,7 @@ public unsafe class GraphicsDevice
 
     public void DrawUserIndexedPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset,
         int numVertices, ushort[] indexData, int indexOffset, int primitiveCount) where T : struct =>
-        Target.Add(new DrawCall(Textures[0], ScissorRectangle, Color.White, 0, primitiveCount));
+        Target.Add(new DrawCall(Textures[0], ScissorRectangle, new Color(255, 255, 255, 255), 0));
 
     private nint XrFunction(string name)
     {
@@ -116,7 +112,6 @@ public unsafe class GraphicsDevice
         return XR.Call(XrFunction("xrCreateSession"), _xrInstance, &createInfo, &session) == Result.Success ? new Session(session) : null;
     }
 
-    // Three images, as the runtime stand-in cycles through.
     public Swapchain? CreateXrSwapchain(Session session, int width, int height, out RenderTarget2D[] images, out nint handle)
     {
         SwapchainCreateInfo info = new()

@@ -7,15 +7,14 @@ namespace NotEnoughLogs
 
     public class LoggerConfiguration
     {
-        public LogLevel MaxLevel { get; set; } = LogLevel.Info;
-        public LoggingBehaviour Behaviour { get; set; } = new DirectLoggingBehaviour();
+        public LogLevel MaxLevel = LogLevel.Info;
+        public LoggingBehaviour Behaviour = new DirectLoggingBehaviour();
     }
 
     public class Logger(LoggerConfiguration configuration) : IDisposable
     {
         public void Log(LogLevel level, Enum category, string message)
         {
-            // Lines more verbose than MaxLevel are dropped.
             if (level <= configuration.MaxLevel)
                 configuration.Behaviour.Log(level, category.ToString(), message);
         }
@@ -39,7 +38,6 @@ namespace NotEnoughLogs.Behaviour
         public virtual void Dispose() { }
     }
 
-    // Writes each line to the console at once.
     public class DirectLoggingBehaviour : LoggingBehaviour
     {
         public override void Log(LogLevel level, string category, string message) =>

@@ -7,7 +7,6 @@ public static unsafe class SDL
 {
     private const string Lib = "SDL3";
 
-    // SDL's bool is one byte.
     public readonly struct SDLBool(bool value)
     {
         private readonly byte _value = value ? (byte)1 : (byte)0;
@@ -17,14 +16,8 @@ public static unsafe class SDL
 
     public enum SDL_LogPriority
     {
-        SDL_LOG_PRIORITY_INVALID,
-        SDL_LOG_PRIORITY_TRACE,
-        SDL_LOG_PRIORITY_VERBOSE,
-        SDL_LOG_PRIORITY_DEBUG,
-        SDL_LOG_PRIORITY_INFO,
-        SDL_LOG_PRIORITY_WARN,
-        SDL_LOG_PRIORITY_ERROR,
-        SDL_LOG_PRIORITY_CRITICAL,
+        SDL_LOG_PRIORITY_INVALID, SDL_LOG_PRIORITY_TRACE, SDL_LOG_PRIORITY_VERBOSE, SDL_LOG_PRIORITY_DEBUG,
+        SDL_LOG_PRIORITY_INFO, SDL_LOG_PRIORITY_WARN, SDL_LOG_PRIORITY_ERROR, SDL_LOG_PRIORITY_CRITICAL,
     }
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]

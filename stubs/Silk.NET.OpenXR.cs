@@ -4,7 +4,6 @@ using Silk.NET.Core.Contexts;
 
 namespace Silk.NET.OpenXR;
 
-// Only the members the engine names; other results print as numbers.
 public enum Result { Success = 0, EventUnavailable = 4 }
 
 public enum StructureType
@@ -15,7 +14,7 @@ public enum StructureType
     TypeSwapchainImageAcquireInfo = 55, TypeSwapchainImageWaitInfo = 56, TypeSwapchainImageReleaseInfo = 57,
 }
 
-public enum SessionState { Unknown, Idle, Ready, Synchronized, Visible, Focused, Stopping, LossPending, Exiting }
+public enum SessionState { Unknown, Idle, Ready, Synchronized, Visible, Focused }
 public enum ReferenceSpaceType { Local = 2 }
 public enum ViewConfigurationType { PrimaryStereo = 2 }
 public enum EnvironmentBlendMode { Opaque = 1 }
@@ -69,7 +68,6 @@ public unsafe class XR(INativeContext context) : IDisposable
     private nint Function(string name) =>
         _functions.TryGetValue(name, out nint function) ? function : _functions[name] = context.GetProcAddress(name);
 
-    // Every call takes a handle and up to two pointers.
     internal static Result Call(nint function, ulong handle, void* a = null, void* b = null) =>
         ((delegate* unmanaged<ulong, void*, void*, Result>)function)(handle, a, b);
 

@@ -1,22 +1,23 @@
-/* Stand-in for an OpenXR runtime (a headset), loaded by SDL through SDL_OPENXR_LIBRARY: one simulated
- * session. Its instance and system (1) are handed out by the framework stand-in, as SDL would create
- * them; each new session starts afresh. Frame and swapchain calls check their order. */
+/* Stand-in for an OpenXR runtime (a headset), loaded by SDL through SDL_OPENXR_LIBRARY: a simulated
+ * session on the instance (1) that the framework stand-in hands out. Calls check their order. */
 #include <openxr/openxr.h>
 #include <stdio.h>
 #include <string.h>
 
 #define FN(name) static XrResult XRAPI_CALL name
 #define HANDLE(type, value) ((type)(uintptr_t)(value))
+#define STEP(at, from, to) if (at != (from)) return XR_ERROR_CALL_ORDER_INVALID; at = (to)
 
 static XrSessionState state, events[8];
-static int head, tail, waited, begun, acquired, image_waited, released, next_image, frames, shown;
+/* frame: 0 ended, 1 waited, 2 begun; image: 0 released, 1 acquired, 2 waited */
+static int head, tail, frame, image, released, next_image, frames, shown;
 static XrTime now;
 
 static void set_state(XrSessionState s) { events[tail++ % 8] = state = s; }
 
 FN(create_session)(XrInstance instance, const XrSessionCreateInfo *info, XrSession *session)
 {
-    head = tail = waited = begun = acquired = image_waited = released = next_image = frames = shown = 0;
+    head = tail = frame = image = released = next_image = frames = shown = 0;
     *session = HANDLE(XrSession, 2);
     set_state(XR_SESSION_STATE_READY);
     return XR_SUCCESS;
@@ -36,36 +37,33 @@ FN(begin_session)(XrSession session, const XrSessionBeginInfo *info)
     return XR_SUCCESS;
 }
 
-FN(wait_frame)(XrSession session, const XrFrameWaitInfo *info, XrFrameState *frame)
+FN(wait_frame)(XrSession session, const XrFrameWaitInfo *info, XrFrameState *state_out)
 {
     if (state < XR_SESSION_STATE_SYNCHRONIZED) return XR_ERROR_SESSION_NOT_RUNNING;
-    if (waited) return XR_ERROR_CALL_ORDER_INVALID;
-    waited = 1;
-    frame->predictedDisplayPeriod = 16666667;
-    frame->predictedDisplayTime = now += frame->predictedDisplayPeriod;
-    frame->shouldRender = state >= XR_SESSION_STATE_VISIBLE;
+    STEP(frame, 0, 1);
+    state_out->predictedDisplayPeriod = 16666667;
+    state_out->predictedDisplayTime = now += state_out->predictedDisplayPeriod;
+    state_out->shouldRender = state >= XR_SESSION_STATE_VISIBLE;
     return XR_SUCCESS;
 }
 
 FN(begin_frame)(XrSession session, const XrFrameBeginInfo *info)
 {
-    if (!waited || begun) return XR_ERROR_CALL_ORDER_INVALID;
-    waited = released = 0;
-    begun = 1;
+    STEP(frame, 1, 2);
+    released = 0;
     return XR_SUCCESS;
 }
 
-/* A layer must show the swapchain image released in this frame. */
 FN(end_frame)(XrSession session, const XrFrameEndInfo *info)
 {
-    if (!begun) return XR_ERROR_CALL_ORDER_INVALID;
+    if (frame != 2) return XR_ERROR_CALL_ORDER_INVALID;
     if (info->displayTime != now) return XR_ERROR_TIME_INVALID;
     for (uint32_t i = 0; i < info->layerCount; i++) {
         const XrCompositionLayerQuad *quad = (const XrCompositionLayerQuad *)info->layers[i];
         if (quad->type != XR_TYPE_COMPOSITION_LAYER_QUAD || quad->subImage.swapchain != HANDLE(XrSwapchain, 3) || !released)
             return XR_ERROR_LAYER_INVALID;
     }
-    begun = 0;
+    frame = 0;
     frames++;
     shown += info->layerCount > 0;
     if (state == XR_SESSION_STATE_SYNCHRONIZED) {
@@ -77,40 +75,16 @@ FN(end_frame)(XrSession session, const XrFrameEndInfo *info)
 
 FN(acquire_image)(XrSwapchain swapchain, const XrSwapchainImageAcquireInfo *info, uint32_t *index)
 {
-    if (acquired) return XR_ERROR_CALL_ORDER_INVALID;
-    acquired = 1;
+    STEP(image, 0, 1);
     *index = next_image;
     next_image = (next_image + 1) % 3;
     return XR_SUCCESS;
 }
 
-FN(wait_image)(XrSwapchain swapchain, const XrSwapchainImageWaitInfo *info)
-{
-    if (!acquired || image_waited) return XR_ERROR_CALL_ORDER_INVALID;
-    image_waited = 1;
-    return XR_SUCCESS;
-}
-
-FN(release_image)(XrSwapchain swapchain, const XrSwapchainImageReleaseInfo *info)
-{
-    if (!image_waited) return XR_ERROR_CALL_ORDER_INVALID;
-    acquired = image_waited = 0;
-    released = 1;
-    return XR_SUCCESS;
-}
-
-FN(create_swapchain)(XrSession session, const XrSwapchainCreateInfo *info, XrSwapchain *swapchain)
-{
-    *swapchain = HANDLE(XrSwapchain, 3);
-    return XR_SUCCESS;
-}
-
-FN(create_space)(XrSession session, const XrReferenceSpaceCreateInfo *info, XrSpace *space)
-{
-    *space = HANDLE(XrSpace, 4);
-    return XR_SUCCESS;
-}
-
+FN(wait_image)(XrSwapchain swapchain, const XrSwapchainImageWaitInfo *info) { STEP(image, 1, 2); return XR_SUCCESS; }
+FN(release_image)(XrSwapchain swapchain, const XrSwapchainImageReleaseInfo *info) { STEP(image, 2, 0); released = 1; return XR_SUCCESS; }
+FN(create_swapchain)(XrSession session, const XrSwapchainCreateInfo *info, XrSwapchain *out) { *out = HANDLE(XrSwapchain, 3); return XR_SUCCESS; }
+FN(create_space)(XrSession session, const XrReferenceSpaceCreateInfo *info, XrSpace *out) { *out = HANDLE(XrSpace, 4); return XR_SUCCESS; }
 FN(destroy_swapchain)(XrSwapchain swapchain) { return XR_SUCCESS; }
 
 FN(destroy_session)(XrSession session)

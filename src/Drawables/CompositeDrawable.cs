@@ -2,7 +2,6 @@ using GeckoEngine.Graphics.Rendering;
 
 namespace GeckoEngine.Drawables;
 
-/// <summary>Updates and draws its children in the order they were added.</summary>
 public class CompositeDrawable : Drawable
 {
     private readonly List<Drawable> _children = [];

@@ -13,9 +13,8 @@ public class Drawable : IStoresDependencyContainer
     public Vector2 Size;
     public Color Color = Color.White;
 
-    /// <summary>The point of the parent this drawable hangs from.</summary>
+    // The point of the parent this hangs from, and its own point placed there (offset by Position).
     public Anchor Anchor = Anchor.TopLeft;
-    /// <summary>The point of this drawable that is placed at the anchor, offset by Position.</summary>
     public Anchor Origin = Anchor.TopLeft;
 
     public CompositeDrawable Parent { get; internal set; }
@@ -30,7 +29,6 @@ public class Drawable : IStoresDependencyContainer
     public float Width { get => Size.X; set => Size.X = value; }
     public float Height { get => Size.Y; set => Size.Y = value; }
 
-    /// <summary>The top-left corner on the screen.</summary>
     public Vector2 DrawPosition => Parent == null
         ? Position - PointOf(Origin, Size)
         : Parent.DrawPosition + PointOf(Anchor, Parent.Size) + Position - PointOf(Origin, Size);

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace GeckoEngine.Drawables;
 
-/// <summary>The top of the drawable tree: it fills the back buffer and resolves from the game's container.</summary>
 public class RootDrawable(GeckoGame game) : CompositeDrawable
 {
     public override IStoresDependencyContainer ParentDependencyContainer => game;

@@ -1,9 +1,6 @@
 namespace GeckoEngine.Graphics;
 
-/// <summary>
-/// A point of a rectangle: the column is the value mod 3 and the row the value div 3, each in
-/// halves of the size.
-/// </summary>
+// The column is the value mod 3 and the row the value div 3, in halves of the size.
 public enum Anchor
 {
     TopLeft,

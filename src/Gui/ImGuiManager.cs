@@ -8,16 +8,12 @@ using Vector2 = System.Numerics.Vector2;
 
 namespace GeckoEngine.Gui;
 
-/// <summary>
-/// One Dear ImGui context: Update starts a frame that game code fills after base.Update, Draw renders
-/// it over the scene. The lock keeps them apart on two threads; a second Draw in a frame (the
-/// headset's) draws the same lists again.
-/// </summary>
+// Update starts a frame that game code fills after base.Update; Draw renders it, and a second Draw
+// in a frame (the headset's) draws the same lists. The lock keeps the two threads apart.
 public unsafe class ImGuiManager : IDisposable
 {
     private readonly GeckoGame _game;
     private readonly Lock _lock = new();
-    private readonly RasterizerState _scissor = new() { ScissorTestEnable = true };
     private nint _context;
     private bool _frameBegun;
     // Draw commands name their texture by a handle to its XnaTexture.
@@ -42,7 +38,7 @@ public unsafe class ImGuiManager : IDisposable
         {
             if (_context == 0) return;
             ImGuiIOPtr io = ImGui.GetIO();
-            // The first update comes after the device exists and before any frame.
+            // The first update comes once the device exists.
             if (!_fontTexture.IsAllocated)
             {
                 io.Fonts.GetTexDataAsRGBA32(out byte* pixels, out int width, out int height);
@@ -55,7 +51,7 @@ public unsafe class ImGuiManager : IDisposable
 
             PresentationParameters backBuffer = _game.GraphicsDevice.PresentationParameters;
             io.DisplaySize = new Vector2(backBuffer.BackBufferWidth, backBuffer.BackBufferHeight);
-            // ImGui refuses a zero time step, which two quick updates can measure.
+            // ImGui refuses a zero time step.
             io.DeltaTime = Math.Max((float)gameTime.ElapsedGameTime.TotalSeconds, 1e-5f);
             ImGui.NewFrame();
             _frameBegun = true;
@@ -66,12 +62,11 @@ public unsafe class ImGuiManager : IDisposable
     {
         lock (_lock)
         {
-            if (_context == 0 || !_fontTexture.IsAllocated) return;
+            if (_context == 0) return;
             if (_frameBegun) ImGui.Render();
             _frameBegun = false;
 
             GraphicsDevice device = _game.GraphicsDevice;
-            device.RasterizerState = _scissor;
             ImDrawDataPtr drawData = ImGui.GetDrawData();
             for (int n = 0; n < drawData.CmdListsCount; n++)
             {
@@ -102,6 +97,5 @@ public unsafe class ImGuiManager : IDisposable
             ((XnaTexture)_fontTexture.Target).TextureXna.Dispose();
             _fontTexture.Free();
         }
-        GC.SuppressFinalize(this);
     }
 }

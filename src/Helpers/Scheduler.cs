@@ -2,9 +2,6 @@ using System.Collections.Concurrent;
 
 namespace GeckoEngine.Helpers;
 
-/// <summary>
-/// Queues work from any thread and runs it on the thread that calls Update.
-/// </summary>
 public class Scheduler
 {
     private readonly ConcurrentQueue<Action> _queue = new();
@@ -13,7 +10,7 @@ public class Scheduler
 
     public void Update()
     {
-        // Only what was queued before this call runs now; work that queues more waits for the next.
+        // Work queued by queued work waits for the next call.
         for (int count = _queue.Count; count > 0 && _queue.TryDequeue(out Action action); count--)
             action();
     }

@@ -3,9 +3,6 @@ using NotEnoughLogs;
 
 namespace GeckoEngine.Helpers;
 
-/// <summary>
-/// Logs each startup step with the time the step before it took, and the whole startup on Dispose.
-/// </summary>
 public class StartupManager(Logger logger) : IDisposable
 {
     private readonly Stopwatch _total = Stopwatch.StartNew();
@@ -17,9 +14,5 @@ public class StartupManager(Logger logger) : IDisposable
         _step.Restart();
     }
 
-    public void Dispose()
-    {
-        logger.LogInfo(GeckoCategory.Startup, $"Startup took {_total.ElapsedMilliseconds}ms");
-        GC.SuppressFinalize(this);
-    }
+    public void Dispose() => logger.LogInfo(GeckoCategory.Startup, $"Startup took {_total.ElapsedMilliseconds}ms");
 }

@@ -3,7 +3,6 @@ using GeckoEngine.Extensions;
 
 namespace GeckoEngine.Screens;
 
-/// <summary>A composite that swings between where it hangs and 400 units to the right of it, with game time.</summary>
 public class MovingCompositeDrawable : CompositeDrawable
 {
     public override void Update()

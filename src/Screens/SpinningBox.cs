@@ -3,7 +3,6 @@ using GeckoEngine.Extensions;
 
 namespace GeckoEngine.Screens;
 
-/// <summary>A box that turns one radian a second of game time.</summary>
 public class SpinningBox : Box
 {
     public override void Update() =>

@@ -4,12 +4,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
-// The games share static hooks (SDL's log callback, FNA's logger), so they run one at a time.
+// The games share static hooks (SDL's and FNA's loggers), so they run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace GeckoEngine.Tests;
 
-/// <summary>The test scene's game, whose test acts after each update and reads the log and passes.</summary>
 public class TestGame(GeckoEngineConfig config, StringWriter log) : GeckoGame(config)
 {
     public Action<TestGame> AfterUpdate;
@@ -17,19 +16,13 @@ public class TestGame(GeckoEngineConfig config, StringWriter log) : GeckoGame(co
     public readonly List<(RenderTarget2D Target, DrawCall[] Draws)> Passes = [];
     public string Log => log.ToString();
 
-    public static TestGame Create(int frames, GeckoEngineConfig config = null, Action<TestGame> afterUpdate = null)
+    public static TestGame Run(int frames, Action<TestGame> afterUpdate = null, GeckoEngineConfig config = null)
     {
         Environment.SetEnvironmentVariable("FNA_STANDIN_FRAMES", $"{frames}");
         StringWriter log = new();
         Console.SetOut(log);
         TestGame game = new(config ?? new GeckoEngineConfig(), log) { AfterUpdate = afterUpdate };
         game.Root.Add(new DrawableTestScene());
-        return game;
-    }
-
-    public static TestGame Run(int frames, Action<TestGame> afterUpdate = null, GeckoEngineConfig config = null)
-    {
-        TestGame game = Create(frames, config, afterUpdate);
         game.Run();
         return game;
     }

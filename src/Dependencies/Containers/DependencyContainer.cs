@@ -22,7 +22,7 @@ public class DependencyContainer(IStoresDependencyContainer owner) : IDependency
             return true;
         }
 
-        // The owner's parent is read at lookup time, so a drawable sees its parents once attached.
+        // Read at lookup time, so a drawable sees its parents once attached.
         IDependencyContainer parent = owner.ParentDependencyContainer?.Dependencies;
         dependency = default;
         return parent != null && parent.TryGet(out dependency);

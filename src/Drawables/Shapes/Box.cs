@@ -2,7 +2,6 @@ using GeckoEngine.Graphics.Rendering;
 
 namespace GeckoEngine.Drawables.Shapes;
 
-/// <summary>A filled rectangle, turned by Rotation radians about its centre.</summary>
 public class Box : Drawable
 {
     public float Rotation;

@@ -13,7 +13,7 @@ public class XnaRenderer(GeckoGame game, GraphicsDeviceManager graphics) : IRend
 
     public void DrawRectangle(Vector2 position, Vector2 size, Color color, float rotation)
     {
-        // The game's white pixel is stretched over the rectangle; its centre texel is the pivot.
+        // The white pixel is stretched over the rectangle and turned about its centre.
         Vector2 centre = position + size / 2;
         _spriteBatch.Begin();
         _spriteBatch.Draw(game.WhitePixel.TextureXna, new XnaVector2(centre.X, centre.Y), null,
