@@ -7,8 +7,8 @@ namespace NotEnoughLogs
 
     public class LoggerConfiguration
     {
-        public LogLevel MaxLevel = LogLevel.Info;
-        public LoggingBehaviour Behaviour = new DirectLoggingBehaviour();
+        public LogLevel MaxLevel;
+        public LoggingBehaviour Behaviour;
     }
 
     public class Logger(LoggerConfiguration configuration) : IDisposable
