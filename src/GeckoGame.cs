@@ -287,6 +287,8 @@ public class GeckoGame : Game, IStoresDependencyContainer
             _xrManager?.EndFrame();
         }
 
+        // Teardown disposes what a running update uses.
+        _updateThread?.Join();
         EndRun();
         AfterLoop();
     }

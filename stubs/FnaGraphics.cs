@@ -6,7 +6,7 @@ using Silk.NET.OpenXR;
 
 namespace Microsoft.Xna.Framework.Graphics;
 
-public enum GraphicsProfile { Reach, HiDef }
+public enum GraphicsProfile { HiDef }
 public enum PrimitiveType { TriangleList }
 public enum SpriteEffects { None }
 public class BlendState { public static readonly BlendState NonPremultiplied = new(); }

@@ -14,25 +14,12 @@ public static unsafe class SDL
         public static implicit operator SDLBool(bool b) => new(b);
     }
 
-    public enum SDL_LogPriority
-    {
-        SDL_LOG_PRIORITY_INVALID, SDL_LOG_PRIORITY_TRACE, SDL_LOG_PRIORITY_VERBOSE, SDL_LOG_PRIORITY_DEBUG,
-        SDL_LOG_PRIORITY_INFO, SDL_LOG_PRIORITY_WARN, SDL_LOG_PRIORITY_ERROR, SDL_LOG_PRIORITY_CRITICAL,
-    }
+    public enum SDL_LogPriority { }
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate void SDL_LogOutputFunction(nint userdata, int category, SDL_LogPriority priority, byte* message);
 
-    // SDL keeps only the function pointer, so the delegate behind it must stay alive.
-    private static SDL_LogOutputFunction _logOutput;
-
-    public static void SDL_SetLogOutputFunction(SDL_LogOutputFunction callback, nint userdata)
-    {
-        _logOutput = callback;
-        SetLogOutputFunction(callback, userdata);
-    }
-
-    [DllImport(Lib, EntryPoint = "SDL_SetLogOutputFunction")] private static extern void SetLogOutputFunction(SDL_LogOutputFunction callback, nint userdata);
+    [DllImport(Lib)] public static extern void SDL_SetLogOutputFunction(SDL_LogOutputFunction callback, nint userdata);
 
     // SDL owns the returned strings, so they are read, never freed.
     public static string SDL_GetError() => Marshal.PtrToStringUTF8(GetError());

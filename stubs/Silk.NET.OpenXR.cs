@@ -9,12 +9,12 @@ public enum Result { Success = 0, EventUnavailable = 4 }
 public enum StructureType
 {
     TypeSessionCreateInfo = 8, TypeSwapchainCreateInfo = 9, TypeSessionBeginInfo = 10, TypeFrameEndInfo = 12,
-    TypeEventDataSessionStateChanged = 18, TypeFrameWaitInfo = 33, TypeCompositionLayerQuad = 36,
+    TypeEventDataBuffer = 16, TypeEventDataSessionStateChanged = 18, TypeFrameWaitInfo = 33, TypeCompositionLayerQuad = 36,
     TypeReferenceSpaceCreateInfo = 37, TypeFrameState = 44, TypeFrameBeginInfo = 46,
     TypeSwapchainImageAcquireInfo = 55, TypeSwapchainImageWaitInfo = 56, TypeSwapchainImageReleaseInfo = 57,
 }
 
-public enum SessionState { Unknown, Idle, Ready, Synchronized, Visible, Focused }
+public enum SessionState { Unknown, Idle, Ready, Synchronized, Visible, Focused, Stopping }
 public enum ReferenceSpaceType { Local = 2 }
 public enum ViewConfigurationType { PrimaryStereo = 2 }
 public enum EnvironmentBlendMode { Opaque = 1 }
@@ -90,6 +90,7 @@ public unsafe class XR(INativeContext context) : IDisposable
     }
 
     public Result BeginSession(Session session, SessionBeginInfo* info) => Call(Function("xrBeginSession"), session.Handle, info);
+    public Result EndSession(Session session) => Call(Function("xrEndSession"), session.Handle);
     public Result WaitFrame(Session session, FrameWaitInfo* info, FrameState* state) => Call(Function("xrWaitFrame"), session.Handle, info, state);
     public Result BeginFrame(Session session, FrameBeginInfo* info) => Call(Function("xrBeginFrame"), session.Handle, info);
     public Result EndFrame(Session session, FrameEndInfo* info) => Call(Function("xrEndFrame"), session.Handle, info);

@@ -25,6 +25,7 @@ FN(create_session)(XrInstance instance, const XrSessionCreateInfo *info, XrSessi
 
 FN(poll_event)(XrInstance instance, XrEventDataSessionStateChanged *e)
 {
+    if (e->type != XR_TYPE_EVENT_DATA_BUFFER) return XR_ERROR_VALIDATION_FAILURE;
     if (head == tail) return XR_EVENT_UNAVAILABLE;
     *e = (XrEventDataSessionStateChanged){XR_TYPE_EVENT_DATA_SESSION_STATE_CHANGED, NULL, HANDLE(XrSession, 2), events[head++ % 8], now};
     return XR_SUCCESS;

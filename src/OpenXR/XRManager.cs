@@ -141,6 +141,8 @@ public class XRManager : IDisposable
         // out.
         while (true)
         {
+            // Each event overwrites the type, so it is set before every poll.
+            eventBuffer.Type = StructureType.TypeEventDataBuffer;
             Result result = _xr.PollEvent(_instance, ref eventBuffer);
             if (result == Result.EventUnavailable)
                 return;
@@ -161,6 +163,12 @@ public class XRManager : IDisposable
                     // then because _running stays false.
                     if (e->State == SessionState.Ready)
                         BeginSession();
+                    // A stopping session must end; Ready begins it again.
+                    else if (e->State == SessionState.Stopping)
+                    {
+                        _running = false;
+                        ThrowIfFailure(_xr.EndSession(_session));
+                    }
 
                     break;
                 }

@@ -42,15 +42,21 @@ public class EngineTests
     public void MultithreadedModeUpdatesOnItsOwnThreadUntilAnUpdateThrows()
     {
         List<string> threads = [];
+        GeckoEngineConfig threaded = new() { UseMultithreading = true };
         // Only the exception can end the game before its thousandth frame.
         TestGame game = TestGame.Run(1000, g =>
         {
             threads.Add(Thread.CurrentThread.Name);
             if (g.Updates == 3) throw new InvalidOperationException("broken");
-        }, new GeckoEngineConfig { UseMultithreading = true });
+        }, threaded);
         Assert.Equal([Thread.CurrentThread.Name, "GeckoEngine Update Thread", "GeckoEngine Update Thread"], threads);
         Assert.Contains("[Critical] [Update] Critical exception in update thread: System.InvalidOperationException: broken", game.Log);
         Assert.True(game.Passes.Count < 1000);
+
+        // Run waits for an update still running as the window closes.
+        bool updating = false;
+        TestGame.Run(3, g => { if (g.Updates == 2) { updating = true; Thread.Sleep(200); updating = false; } }, threaded);
+        Assert.False(updating);
     }
 
     [Fact]
