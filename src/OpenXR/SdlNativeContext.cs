@@ -18,16 +18,14 @@ internal class SdlNativeContext : INativeContext
 
     public nint GetProcAddress(string proc, int? slot = null)
     {
-        bool succeeded = TryGetProcAddress(proc, out nint addr, slot);
         // A missing function is a hard error here, while TryGetProcAddress reports it as false.
-        if (!succeeded) throw new Exception("Failed to find proc address for " + proc);
+        if (!TryGetProcAddress(proc, out nint addr, slot)) throw new Exception("Failed to find proc address for " + proc);
         return addr;
     }
 
     public bool TryGetProcAddress(string proc, out nint addr, int? slot = null)
     {
-        Result result = _getProcAddr(Instance, proc, out addr);
-        return result == Result.Success;
+        return _getProcAddr(Instance, proc, out addr) == Result.Success;
     }
 
     public void Dispose()
@@ -50,7 +48,7 @@ internal static partial class XrCustomInterop
         out nint function);
 
     [DllImport("SDL3", EntryPoint = "SDL_OpenXR_LoadLibrary")]
-    internal static extern unsafe SDL3.SDL.SDLBool SDL_OpenXR_LoadLibrary();
+    internal static extern SDL3.SDL.SDLBool SDL_OpenXR_LoadLibrary();
 
     [LibraryImport("SDL3")]
     internal static partial XRGetInstanceProcAddr SDL_OpenXR_GetXrGetInstanceProcAddr();
