@@ -273,13 +273,13 @@ public class GeckoGame : Game, IStoresDependencyContainer
                 // headset gets the same picture as the window.
                 if (_xrManager != null)
                 {
-                    _xrManager?.BeginDraw();
+                    _xrManager.BeginDraw();
                     if (BeginDraw())
                     {
                         Draw(gameTime);
                         EndDraw();
                     }
-                    _xrManager?.EndDraw();
+                    _xrManager.EndDraw();
                 }
             }
 
