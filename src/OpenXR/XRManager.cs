@@ -198,12 +198,12 @@ public class XRManager : IDisposable
         if (!_running)
             return;
 
-        FrameWaitInfo innerWaitInfo = new()
+        FrameWaitInfo frameWaitInfo = new()
         {
             Type = StructureType.TypeFrameWaitInfo,
         };
         fixed (FrameState* stateOutput = &_frameState)
-            ThrowIfFailure(_xr.WaitFrame(_session, &innerWaitInfo, stateOutput));
+            ThrowIfFailure(_xr.WaitFrame(_session, &frameWaitInfo, stateOutput));
 
         FrameBeginInfo frameBeginInfo = new()
         {
